@@ -174,8 +174,8 @@ public static class Aggiornamento
             r.EnsureSuccessStatusCode();
             // The download keeps the .part name until the hash matches, so a cut-off file never
             // carries the final name.
-            await using var f = File.Create(dest + ".part");
-            await using var p = await r.Content.ReadAsStreamAsync(ct);
+            using var f = File.Create(dest + ".part");
+            using var p = await r.Content.ReadAsStreamAsync(ct);
             // Without a Content-Length header the declared size is the total. Copia raises it to
             // the bytes read if it is smaller.
             await Copia(p, f, r.Content.Headers.ContentLength ?? v.Dimensione, avanzamento, ct);

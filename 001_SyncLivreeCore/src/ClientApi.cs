@@ -120,8 +120,8 @@ public sealed class ClientApi : IDisposable
         // hash matches, so it holds either the old file or a verified new one. A leftover .part is
         // overwritten by File.Create.
         string tmp = destinazione + ".part";
-        await using (var f = File.Create(tmp))
-        await using (var dal = await r.Content.ReadAsStreamAsync(ct))
+        using (var f = File.Create(tmp))
+        using (var dal = await r.Content.ReadAsStreamAsync(ct))
         {
             byte[] buf = new byte[81920];
             int n;

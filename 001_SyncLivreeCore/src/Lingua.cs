@@ -80,14 +80,14 @@ public static class Lingua
             // "{0},{0}") does not match a single "{0}". For ev_creata the joined string is
             // "{0},{1},{2},{3}". With single digits the sort follows digit order.
             var segnaposto = string.Join(",", System.Text.RegularExpressions.Regex
-                .Matches(v[0], @"\{\d\}").Select(m => m.Value).Order());
+                .Matches(v[0], @"\{\d\}").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value).Order());
             // Each language is compared with Italian, not with each other, so one key can produce
             // several lines. A fault in the Italian text itself shows up as every other language
             // differing. For example, Italian "{0}" against "{0} {1}" in the other five languages
             // gives five lines for the same key.
             for (var i = 1; i < v.Length; i++)
                 if (string.Join(",", System.Text.RegularExpressions.Regex
-                        .Matches(v[i], @"\{\d\}").Select(m => m.Value).Order()) != segnaposto)
+                        .Matches(v[i], @"\{\d\}").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value).Order()) != segnaposto)
                     yield return $"{k}: segnaposto diversi in {Lingue[i]}";
         }
     }

@@ -28,4 +28,8 @@ public sealed class ErroreServer : Exception
     public HttpStatusCode Stato { get; }
     public string? Codice { get; }
     public string? Dettaglio { get; }
+
+    public ErroreServer(HttpStatusCode stato, string? codice, string? dettaglio)
+        : base(string.IsNullOrEmpty(dettaglio) ? $"{codice} ({(int)stato})" : $"{codice}: {dettaglio}")
+        => (Stato, Codice, Dettaglio) = (stato, codice, dettaglio);
 }

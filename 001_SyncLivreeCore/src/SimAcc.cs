@@ -36,6 +36,9 @@ public sealed class SimAcc : ISim
                            "Assetto Corsa Competizione", "Customs")
             : null);
 
+    /// <summary>Le vetture di ACC vengono tutte col gioco.</summary>
+    public bool VetturaInstallata(Manifest m) => true;
+
     public IReadOnlyCollection<string> CopieEvento { get; set; } = Array.Empty<string>();
 
     public bool GiocoAperto()

@@ -67,7 +67,7 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
             if (numero == null) { log($"gara «{e.Titolo}»: il file di {e.Auto} non c'è o non si legge, nessuna copia"); continue; }
             if (numero == e.Numero) { log($"gara «{e.Titolo}»: il numero {e.Numero} è già quello della livrea {e.Auto}, nessuna copia"); continue; }
             if (acc.PreparaCopiaEvento(json, e.Numero) is { } p)
-                volute[p.percorso] = (e, a, json, p.bytes, p.percorso);
+                volute[p.percorso] = (e, a, json, p.dati, p.percorso);
         }
 
         // Any copy of this team that no event asked for this round becomes stale, including when

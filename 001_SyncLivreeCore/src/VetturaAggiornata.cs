@@ -2,4 +2,4 @@ namespace SyncLivree.Core;
 
 /// <summary>Una vettura aggiornata, o tolta, in un sim.</summary>
 public sealed record VetturaAggiornata(string Sim, string NomeSim, string Nome,
-                                       bool Tolta = false);
+                                       bool Ritirata = false);

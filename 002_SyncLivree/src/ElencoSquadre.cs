@@ -115,7 +115,14 @@ internal sealed class ElencoSquadre : Control
 
     // Misure e tasti scalano sul DPI, e le posizioni dei tasti si calcolano nello stesso modo per il
     // disegno e per il mouse: il clic cade dove il tasto si vede, a 100% come a 200%.
-    private float K => DeviceDpi / 96f;
+    private float K
+    {
+        get
+        {
+            using var g = CreateGraphics();
+            return g.DpiX / 96f;
+        }
+    }
     private float Passo => (ALTEZZA + SPAZIO) * K;
     /// <summary>
     /// Rows round up: 5 cards make 3 rows.
@@ -296,20 +303,20 @@ internal sealed class ElencoSquadre : Control
         // Both buttons share the same X, so tasto 0 bounds the name and info width in either
         // layout.
         var larghezza = (int)(tastoNome.X - 12 * q - x);
-        TextRenderer.DrawText(g, s.Nome, fNome, new((int)x, (int)(r.Y + 8 * q), larghezza, (int)(24 * q)),
+        TextRenderer.DrawText(g, s.Nome, fNome, new Rectangle((int)x, (int)(r.Y + 8 * q), larghezza, (int)(24 * q)),
                               Marchio.Testo, RIGA);
         // Empty parts are dropped so no separator dangles.
         var info = string.Join(" · ", new[] { s.Pilota, s.Livree }.Where(x => x.Length > 0));
-        TextRenderer.DrawText(g, info, fRiga, new((int)x, (int)(r.Y + 33 * q), larghezza, (int)(18 * q)),
+        TextRenderer.DrawText(g, info, fRiga, new Rectangle((int)x, (int)(r.Y + 33 * q), larghezza, (int)(18 * q)),
                               Marchio.TestoTenue, RIGA);
 
         using (var punto = new SolidBrush(s.ColoreStato))
             g.FillEllipse(punto, x, r.Y + 53 * q + (18 * q - 8 * q) / 2, 8 * q, 8 * q);
-        TextRenderer.DrawText(g, s.Stato, fRiga, new((int)(x + SPAZIO_COLONNE * q), (int)(r.Y + 53 * q), (int)(larghezza - SPAZIO_COLONNE * q), (int)(18 * q)),
+        TextRenderer.DrawText(g, s.Stato, fRiga, new Rectangle((int)(x + SPAZIO_COLONNE * q), (int)(r.Y + 53 * q), (int)(larghezza - SPAZIO_COLONNE * q), (int)(18 * q)),
                               s.ColoreStato == Marchio.Verde || s.ColoreStato == Marchio.TestoTenue ? Color.FromArgb(214, 209, 206) : s.ColoreStato,
                               RIGA);
         if (s.Conflitti.Length > 0)
-            TextRenderer.DrawText(g, s.Conflitti, fPiccolo, new((int)x, (int)(r.Y + 72 * q), (int)(r.Right - 14 * q - x), (int)(16 * q)),
+            TextRenderer.DrawText(g, s.Conflitti, fPiccolo, new Rectangle((int)x, (int)(r.Y + 72 * q), (int)(r.Right - 14 * q - x), (int)(16 * q)),
                                   Marchio.Arancio, RIGA);
 
         if (s.DaRicollegare)

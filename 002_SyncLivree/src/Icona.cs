@@ -336,7 +336,7 @@ internal sealed class Icona : ApplicationContext
             {
                 // The list was copied before the awaits. A team removed or unlinked during an
                 // earlier team's run is skipped here.
-                if (!cfg.Squadre.Contains(sq) || sq.Stato != StatoSquadra.Collegata) continue;
+                if (!cfg.Squadre.Contains(sq) || sq.Stato != StatoSquadra.Attiva) continue;
                 var fatto = await GiroSquadra(sq, forza, daMenu, vetture, nuove);
                 // si è chiesto il permesso per le cartelle dei giochi e lo si è dato: si ripete il giro della squadra
                 if (fatto == Fatto.Riprova) fatto = await GiroSquadra(sq, true, true, vetture, nuove);
@@ -382,18 +382,18 @@ internal sealed class Icona : ApplicationContext
             momenti[squadra] = Momento.Normale;
             // The conflict list and the icon are refreshed only for outcomes where the server
             // actually answered.
-            if (r.Esito is EsitoGiro.Nessuna or EsitoGiro.Fatto or EsitoGiro.InAttesa) // il divieto c'è (o non è cambiato) anche se per ora non s'è montato niente
+            if (r.Esito is EsitoGiro.NienteDiNuovo or EsitoGiro.Aggiornato or EsitoGiro.TuttoBloccato) // il divieto c'è (o non è cambiato) anche se per ora non s'è montato niente
             {
                 conflittiDi[squadra] = r.Conflitti.ToList();
                 await AggiornaIcona(squadra);
             }
-            else if (r.Esito is EsitoGiro.TitolareCambiato or EsitoGiro.CollegamentoFallito) conflittiDi.Remove(squadra); // non c'è più o non li vediamo: non resta un avviso inventato
+            else if (r.Esito is EsitoGiro.DaAccedere or EsitoGiro.FuoriDalTeam) conflittiDi.Remove(squadra); // non c'è più o non li vediamo: non resta un avviso inventato
             switch (r.Esito)
             {
-                case EsitoGiro.Nessuna:
+                case EsitoGiro.NienteDiNuovo:
                     attesaAvvisata.Remove(squadra);
                     return Fatto.Niente;
-                case EsitoGiro.Fatto:
+                case EsitoGiro.Aggiornato:
                     // The waiting-notice flag is cleared only when nothing is left waiting. A new
                     // waiting livery is then announced again.
                     if (r.InAttesa.Count == 0) attesaAvvisata.Remove(squadra); // l'ha montata al suo posto
@@ -401,7 +401,7 @@ internal sealed class Icona : ApplicationContext
                     vetture.AddRange(r.Aggiornate);
                     nuove.Add((squadra, r));
                     return Fatto.Detto;
-                case EsitoGiro.InAttesa:
+                case EsitoGiro.TuttoBloccato:
                     momenti[squadra] = Momento.InAttesa;
                     // The waiting notice is shown once per waiting period, or every time the run
                     // comes from the menu.
@@ -409,17 +409,17 @@ internal sealed class Icona : ApplicationContext
                         Avviso(Titolo(Lingua.T("a_pronta_titolo"), squadra), Lingua.T("a_pronta") + "\n" + string.Join("\n", r.InAttesa));
                     attesaAvvisata.Add(squadra);
                     return Fatto.Detto;
-                case EsitoGiro.SolaLettura:
+                case EsitoGiro.ServerNonRaggiungibile:
                     momenti[squadra] = Momento.Server;
                     if (daMenu) Avviso(Lingua.T("a_livree"), Lingua.T("a_server"));
                     return Fatto.Detto;
-                case EsitoGiro.TitolareCambiato:
+                case EsitoGiro.DaAccedere:
                     // il codice valeva per il titolare di prima: per questa squadra serve il codice nuovo
                     squadra.Stato = StatoSquadra.DaCollegare;
                     cfg.Salva();
                     Avviso(squadra.Nome, Lingua.T("f_av_ricollega"));
                     return Fatto.Detto;
-                case EsitoGiro.CollegamentoFallito:
+                case EsitoGiro.FuoriDalTeam:
                     // scollegata in via definitiva: niente più giri né richieste, fino al "Ricollega" dalla finestra
                     squadra.Stato = StatoSquadra.Staccata;
                     cfg.Salva();

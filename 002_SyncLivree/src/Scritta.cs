@@ -13,7 +13,7 @@ internal sealed class Scritta : Label
     {
         if (m.Msg == 0x84 /* WM_NCHITTEST */ && Trascina)
         {
-            m.Result = -1; // HTTRANSPARENT: il clic passa a ciò che sta sotto
+            m.Result = (IntPtr)(-1); // HTTRANSPARENT: il clic passa a ciò che sta sotto
             return;
         }
         base.WndProc(ref m);

@@ -180,7 +180,7 @@ internal sealed partial class FinestraPrincipale
     {
         Nuova("elenco");
         Etichetta(T("f_titolo"), fOcchiello, Marchio.Arancio).SetBounds(Sinistra, S(30), S(300), S(20));
-        Tasto(T("f_aggiungi"), NuovaSquadra).SetBounds(Sinistra + Largo - S(190), S(20), S(190), S(36));
+        Tasto(T("f_aggiungi"), cfg.Attive.Any() ? NuovaSquadra : Accesso).SetBounds(Sinistra + Largo - S(190), S(20), S(190), S(36));
         var basso = corpo.ClientSize.Height;
         if (cfg.Squadre.Count == 0)
         {

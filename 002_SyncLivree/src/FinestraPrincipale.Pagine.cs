@@ -57,6 +57,12 @@ internal sealed partial class FinestraPrincipale
         Testo(T("codice_testo"), dopo: 16);
         Testo(T("codice_etichetta"), fOcchiello, Marchio.TestoTenue, 4);
         var campo = CampoTesto(T("codice_esempio"), codice);
+        campo.KeyDown += (_, e) =>
+        {
+            if (e.KeyCode != Keys.Enter) return;
+            e.SuppressKeyPress = true;
+            _ = entra(campo.Text);
+        };
         y += S(6);
         TastoSotto(T("entra"), () => _ = entra(campo.Text));
         Riga();

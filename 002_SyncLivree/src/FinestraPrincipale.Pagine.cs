@@ -223,7 +223,8 @@ internal sealed partial class FinestraPrincipale
     internal List<Scheda> Schede() => [.. cfg.Squadre.Select(s =>
     {
         var (stato, colore) = StatoDi(s);
-        return new Scheda(s, s.Nome, s.Pilota ?? "", azioni.Livree(s), stato, colore, s.Stato == StatoSquadra.DaCollegare,
+        // da ricollegare o fuori dalla squadra: in tutti e due i casi si riparte da «Ricollega»
+        return new Scheda(s, s.Nome, s.Pilota ?? "", azioni.Livree(s), stato, colore, s.Stato != StatoSquadra.Attiva,
                           s.Stato == StatoSquadra.Staccata, azioni.Conflitti(s), azioni.Icona(s));
     })];
 

@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Windows.Forms;
 using SyncLivree.Core;
 
 // Cartelle.Base è statica: i test non girano in parallelo
@@ -99,6 +100,30 @@ public sealed class ServerProva : IDisposable
 /// </summary>
 public abstract class Ambiente : IDisposable
 {
+    // Mono manda i Post di WinForms al filo che per primo ha creato un controllo: tutti i test con finestre
+    // girano su un filo STA solo, con il suo ciclo dei messaggi, che crea il primo controllo.
+    static readonly Lazy<Control> filoUi = new(() =>
+    {
+        var c = new TaskCompletionSource<Control>();
+        var t = new Thread(() => { var x = new Control(); _ = x.Handle; c.SetResult(x); Application.Run(); }) { IsBackground = true };
+        t.SetApartmentState(ApartmentState.STA);
+        t.Start();
+        return c.Task.Result;
+    });
+
+    /// <summary>Esegue <paramref name="corpo"/> sul filo delle finestre, al più 30 secondi.</summary>
+    protected static async Task SulFiloUi(Func<Task> corpo)
+    {
+        var esito = new TaskCompletionSource<bool>();
+        filoUi.Value.BeginInvoke(new Action(async () =>
+        {
+            try { await corpo(); esito.SetResult(true); }
+            catch (Exception e) { esito.SetException(e); }
+        }));
+        if (await Task.WhenAny(esito.Task, Task.Delay(30000)) != esito.Task) throw new TimeoutException();
+        await esito.Task;
+    }
+
     protected readonly string Tmp = Path.Combine(Path.GetTempPath(), "sl-" + Guid.NewGuid().ToString("N"));
     protected readonly ServerProva Server = new();
     protected readonly Configurazione Cfg;

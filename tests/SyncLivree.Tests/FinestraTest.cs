@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Windows.Forms;
 using SyncLivree.Core;
 using static SyncLivree.Tests.ServerProva;
@@ -38,44 +37,11 @@ public sealed class FinestraTest : Ambiente
         SalvaProfilo = (n, nome, iso) => fatti.Add($"profilo {n} {nome} {iso}"),
     };
 
-    // Mono manda i Post del contesto di WinForms al filo che per primo lo ha creato, e qui un BeginInvoke dal filo stesso
-    // a volte restava fermo: ogni test ha il suo filo STA, che crea la finestra ed esegue in fila le continuazioni.
-    sealed class Coda : SynchronizationContext
+    Task ConFinestra(Func<FinestraPrincipale, Task> corpo) => SulFiloUi(async () =>
     {
-        readonly BlockingCollection<(SendOrPostCallback, object?)> lavori = new();
-        public override void Post(SendOrPostCallback d, object? s) => lavori.Add((d, s));
-
-        public void Esegui(Task fino)
-        {
-            while (!fino.IsCompleted)
-                if (lavori.TryTake(out var x, 20)) { SetSynchronizationContext(this); x.Item1(x.Item2); }
-        }
-    }
-
-    async Task ConFinestra(Func<FinestraPrincipale, Task> corpo)
-    {
-        Task? lavoro = null;
-        var filo = new Thread(() =>
-        {
-            // Senza questo, Mono mette il suo contesto appena la finestra crea i suoi controlli.
-            var auto = WindowsFormsSynchronizationContext.AutoInstall;
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-            var coda = new Coda();
-            SynchronizationContext.SetSynchronizationContext(coda);
-            try
-            {
-                using var f = new FinestraPrincipale(Cfg, Azioni()) { Passo = 50 };
-                lavoro = corpo(f);
-                coda.Esegui(lavoro);
-            }
-            catch (Exception e) { lavoro = Task.FromException(e); }
-            finally { WindowsFormsSynchronizationContext.AutoInstall = auto; }
-        }) { IsBackground = true };
-        filo.SetApartmentState(ApartmentState.STA);
-        filo.Start();
-        if (!await Task.Run(() => filo.Join(30000))) throw new TimeoutException();
-        await lavoro!;
-    }
+        using var f = new FinestraPrincipale(Cfg, Azioni()) { Passo = 50 };
+        await corpo(f);
+    });
 
     // L'accesso con Discord: la sessione e il suo esito; il server scelto c'è dal secondo esito dopo accesso/bot.
     void RotteAccesso(string stato = "ok")

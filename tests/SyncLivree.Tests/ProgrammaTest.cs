@@ -7,13 +7,6 @@ namespace SyncLivree.Tests;
 /// <summary>I lavori del programma nella barra che girano senza nessuno davanti (sotto xvfb-run).</summary>
 public sealed class ProgrammaTest : Ambiente
 {
-    /// <summary>Fa girare i messaggi di Windows Forms su questo thread finché <paramref name="fatto"/> o il tempo finisce.</summary>
-    static void Pompa(Func<bool> fatto, int secondi = 20)
-    {
-        var fine = DateTime.Now.AddSeconds(secondi);
-        while (!fatto() && DateTime.Now < fine) { Application.DoEvents(); Thread.Sleep(20); }
-    }
-
     [Fact]
     public void Sorveglianza_VetturaNuovaAvvisa()
     {
@@ -36,18 +29,17 @@ public sealed class ProgrammaTest : Ambiente
     }
 
     [Fact]
-    public void Icona_PrimoGiroInstallaEDiceAggiornato()
+    public Task Icona_PrimoGiroInstallaEDiceAggiornato() => SulFiloUi(async () =>
     {
         Cfg.RadiciForzate = new() { ["acc"] = Acc, ["ac"] = Ac };
         Cfg.Salva();
         PubblicaSquadra();
-        var prima = SynchronizationContext.Current;
         var icona = new Icona(false);
         try
         {
             var stato = (ToolStripMenuItem)typeof(Icona).GetField("voceStato", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(icona)!;
             string[] fine = [Lingua.T("s_aggiornato_ora", $"{DateTime.Now:HH:mm}"), Lingua.T("s_aggiornato_ora", $"{DateTime.Now.AddMinutes(1):HH:mm}")];
-            Pompa(() => fine.Contains(stato.Text));
+            for (var i = 0; i < 400 && !fine.Contains(stato.Text); i++) await Task.Delay(50);
 
             Assert.Equal("ac1", Testo(Ac, FileAc));
             Assert.Equal("png1", Testo(Acc, "Liveries/rossa/decals.png"));
@@ -58,9 +50,8 @@ public sealed class ProgrammaTest : Ambiente
             // come "Chiudi" dal menu: ferma la sorveglianza e toglie l'icona
             typeof(Icona).GetMethod("Chiudi", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(icona, null);
             icona.Dispose();
-            SynchronizationContext.SetSynchronizationContext(prima);
         }
-    }
+    });
 
     [Fact]
     public void Registro_OltreDueMilioniRuota()
@@ -76,35 +67,25 @@ public sealed class ProgrammaTest : Ambiente
     }
 
     [Fact]
-    public async Task PillolaAggiornamento_LanciaLInstallatoreESegnaIlCodice()
+    public Task PillolaAggiornamento_LanciaLInstallatoreESegnaIlCodice() => SulFiloUi(async () =>
     {
         // la cartella dei test, non quella della copia ombra di xunit
         var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "SyncLivree.Tests"), Path.Combine("stubs", "Installatore")), "Installatore.exe");
         var righe = new List<string>();
-        Task t;
-        var prima = SynchronizationContext.Current;
-        // come in Icona: le continuazioni tornano sul thread della pillola
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-        try
-        {
-            t = PillolaAggiornamento.Installa(exe, "9.9.9", mostraPillola: true, scrivi: righe.Add);
-            Pompa(() => t.IsCompleted, 30);
-        }
-        finally { SynchronizationContext.SetSynchronizationContext(prima); }
-        Assert.True(t.IsCompleted);
-        await t;
+
+        await PillolaAggiornamento.Installa(exe, "9.9.9", mostraPillola: true, scrivi: righe.Add);
 
         Assert.Contains("codice 0", Assert.Single(righe));
         Assert.Equal(100, Aggiornamento.LeggiAvanzamento(Aggiornamento.FileAvanzamento));
-    }
+    });
 
     [Fact]
-    public void Pillola_FineMostraLeVetture()
+    public Task Pillola_FineMostraLeVetture() => SulFiloUi(async () =>
     {
         using var p = new Pillola();
         Assert.True(p.Fine([new("ac", "AC", "Ferrari"), new("acc", "ACC", "Rossa", Ritirata: true)]));
-        Application.DoEvents();
+        await Task.Yield();
         Assert.True(p.Visible);
         p.Nascondi(); // ferma il suo timer prima di liberarla
-    }
+    });
 }

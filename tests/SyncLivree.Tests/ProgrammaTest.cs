@@ -54,6 +54,16 @@ public sealed class ProgrammaTest : Ambiente
     });
 
     [Fact]
+    public void Program_SecondoAvvioSvegliaIlPrimo()
+    {
+        using var evento = new EventWaitHandle(false, EventResetMode.AutoReset, Icona.NomeEvento);
+        var main = typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)!;
+        // il programma è già aperto: il secondo avvio dà il segnale ed esce senza un'icona sua (il segnale
+        // può prenderlo il filo di un'Icona di un altro test, che aspetta lo stesso evento)
+        Assert.True(Task.Run(() => main.Invoke(null, [new[] { "/prova" }])).Wait(5000));
+    }
+
+    [Fact]
     public void Registro_OltreDueMilioniRuota()
     {
         Directory.CreateDirectory(Cartelle.Base);

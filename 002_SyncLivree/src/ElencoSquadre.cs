@@ -115,12 +115,14 @@ internal sealed class ElencoSquadre : Control
 
     // Misure e tasti scalano sul DPI, e le posizioni dei tasti si calcolano nello stesso modo per il
     // disegno e per il mouse: il clic cade dove il tasto si vede, a 100% come a 200%.
+    // Il DPI dalla Graphics del controllo (Mono non ha DeviceDpi), letto una volta sola.
+    private float? k;
     private float K
     {
         get
         {
-            using var g = CreateGraphics();
-            return g.DpiX / 96f;
+            if (k is null) { using var g = CreateGraphics(); k = g.DpiX / 96f; }
+            return k.Value;
         }
     }
     private float Passo => (ALTEZZA + SPAZIO) * K;

@@ -6,7 +6,7 @@ namespace SyncLivree;
 internal sealed class PillolaAggiornamento : FinestraPillola
 {
     public void Scarico(long letti, long totale) =>
-        Mostra(Lingua.T("ag_scarico", Application.ProductName),
+        Mostra(Lingua.T("ag_scarico", "LiverySync PL"),
                [new("", totale > 0 ? (float)letti / totale : 0), new(Lingua.T("ag_mb", Mb(letti), Mb(totale)), Tenue: true)]);
 
     /// <summary>Lancia una copia dell'installatore, fuori dalla cartella del programma che sostituirà, e ne segue l'avanzamento fino alla fine</summary>

@@ -184,7 +184,7 @@ static partial class Program
                 return;
             }
             case "accesso/bot":
-                Sess(j, true);
+                Sess(j, true).Server = null;
                 Json(c, 200, new { url = $"{Base}/discord/bot?id={S(j, "id_accesso")}" });
                 return;
             case "accesso/squadra":

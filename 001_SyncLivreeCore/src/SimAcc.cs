@@ -54,11 +54,13 @@ public sealed class SimAcc : ISim
         return false;
     }
 
-    private string Pieno(string percorso)
+    // Requires a root. Every file operation goes through this check, so a path with ".."
+    // cannot leave the livery folder.
+    private string Pieno(string percorso) => Dentro(Radice!, percorso);
+
+    /// <summary>Il percorso sotto la radice; un percorso che ne esce è un errore (lo usano anche AC, AC Rally e AC EVO)</summary>
+    internal static string Dentro(string radice, string percorso)
     {
-        // Requires a root. Every file operation goes through this check, so a path with ".."
-        // cannot leave the livery folder.
-        var radice = Radice!;
         var pieno = Path.Combine(radice, percorso.Replace('/', Path.DirectorySeparatorChar));
         // An empty root resolves to the current directory, so relative paths are still checked
         // against a real prefix.

@@ -32,15 +32,7 @@ public abstract class SimCartella(string? radiceForzata, int steamAppId, string 
         => Radice is not null && Directory.Exists(Pieno("content/cars/" + m.Auto));
 
     // Come in ACC: nessun percorso esce dalla cartella del gioco
-    private string Pieno(string percorso)
-    {
-        var radice = Path.GetFullPath(Radice!.Length == 0 ? "." : Radice);
-        if (!Path.EndsInDirectorySeparator(radice)) radice += Path.DirectorySeparatorChar;
-        var pieno = Path.GetFullPath(Path.Combine(radice, percorso.Replace('/', Path.DirectorySeparatorChar)));
-        if (!pieno.StartsWith(radice, StringComparison.OrdinalIgnoreCase))
-            throw new InvalidDataException($"Percorso fuori dalla cartella del gioco: {percorso}");
-        return pieno;
-    }
+    private string Pieno(string percorso) => SimAcc.Dentro(Radice!, percorso);
 
     private bool Uguale(string pieno, string sha) => File.Exists(pieno) && FileSicuro.Sha256File(pieno) == sha;
 

@@ -116,8 +116,7 @@ public sealed class SimAcc : ISim
 
     public static byte[] ScriviJsonAcc(JsonObject o)
     {
-        var testo = o.ToJsonString(new JsonSerializerOptions { WriteIndented = true })
-                     .Replace("\n", "\r\n");
+        var testo = o.ToJsonString(new JsonSerializerOptions { WriteIndented = true, NewLine = "\r\n" });
         var pre = Encoding.Unicode.GetPreamble();
         var dati = Encoding.Unicode.GetBytes(testo);
         var r = new byte[pre.Length + dati.Length];
@@ -210,7 +209,7 @@ public sealed class SimAcc : ISim
         if (!File.Exists(f)) return null;
         JsonObject o;
         try { o = LeggiJsonAcc(File.ReadAllBytes(f)); }
-        catch (JsonException) { return null; }
+        catch (Exception e) when (e is JsonException or InvalidOperationException or IOException) { return null; }
         o["raceNumber"] = numero;
         // il guid della copia dipende dal guid di base, dal nome della livrea e dal numero
         if (o.ContainsKey("carGuid"))
@@ -268,7 +267,7 @@ public sealed class SimAcc : ISim
             var dati = File.ReadAllBytes(f);
             JsonObject o;
             try { o = LeggiJsonAcc(dati); }
-            catch (JsonException) { continue; }
+            catch (Exception e) when (e is JsonException or InvalidOperationException) { continue; }
             var nuovo = o.DeepClone().AsObject();
             profilo.ApplicaAcc(nuovo);
             // Comparing serialized text skips files the profile leaves unchanged. These files are
@@ -333,7 +332,7 @@ public sealed class SimAcc : ISim
                     var dati = File.ReadAllBytes(dst);
                     // An unreadable pilot file still gets backed up. The merge then starts from
                     // the package alone.
-                    try { delPilota = LeggiJsonAcc(dati); } catch (System.Text.Json.JsonException) { }
+                    try { delPilota = LeggiJsonAcc(dati); } catch (Exception e) when (e is System.Text.Json.JsonException or InvalidOperationException) { }
                     // file cambiato rispetto all'ultima installazione: se ne fa una copia
                     if (!precedenti.TryGetValue(f.Percorso, out var h) || h != FileSicuro.Sha256(dati))
                         salvaBackup(dst, f.Percorso);

@@ -33,7 +33,7 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
         eventiDelGiro = null;
         var r = await GiroSquadra(forza, ct, avanzamento);
         // Runs even when the server is unreachable, since it reads only local settings.
-        RiapplicaProfilo(cfg, sims, log); // anche quando non c'è niente di nuovo: legge il file dell'impostazione
+        r.Messaggi.AddRange(RiapplicaProfilo(cfg, sims, log)); // anche quando non c'è niente di nuovo: legge il file dell'impostazione
         if (eventiDelGiro != null)
             r.Messaggi.AddRange(ProcessaEventi(eventiDelGiro, r.Attese ?? []));
         return r;
@@ -253,9 +253,9 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
         {
             if (m == null) continue;
             // gia spans all jobs, so a blob shared by two sims is downloaded once and counted
-            // under the first. Blobs already waiting or already in the game are skipped.
+            // under the first that lacks it. Blobs already waiting or already in the game are skipped.
             foreach (var f in m.File.DistinctBy(x => x.Sha256))
-                if (gia.Add(f.Sha256) && !File.Exists(Path.Combine(inArrivo, f.Sha256)) && !sim.GiaPresente(f))
+                if (!File.Exists(Path.Combine(inArrivo, f.Sha256)) && !sim.GiaPresente(f) && gia.Add(f.Sha256))
                     daScaricare.Add((sim, f, m.Nome));
         }
 

@@ -13,6 +13,9 @@ public sealed class GiroTest : Ambiente
         PubblicaSquadra();
         Server.Livree.Add(new("ac", "ks_bmw", "Bmw", 1, new() { ["content/cars/ks_bmw/skins/rossa/livery.png"] = B("bmw") }));
         FileSicuro.ScriviByte(JsonAuto, SimAcc.ScriviJsonAcc(new JsonObject { ["raceNumber"] = 77, ["customSkinName"] = "vecchia" }));
+        // un file di AC uguale a uno già al suo posto in ACC: si scarica lo stesso
+        FileSicuro.ScriviByte(Path.Combine(Acc, "Liveries", "rossa", "decals.png"), B("png1"));
+        Server.Pubblica("ks_ferrari", "content/cars/ks_ferrari/skins/rossa/decals.png", "png1");
 
         var r = await Giro();
 
@@ -22,7 +25,7 @@ public sealed class GiroTest : Ambiente
         var o = SimAcc.LeggiJsonAcc(b);
         Assert.Equal((77, "rossa", 1234), ((int)o["raceNumber"]!, (string)o["customSkinName"]!, (int)o["carGuid"]!));
         Assert.Equal("png1", Testo(Acc, "Liveries/rossa/decals.png"));
-        Assert.Equal("ac1", Testo(Ac, FileAc));
+        Assert.Equal(("ac1", "png1"), (Testo(Ac, FileAc), Testo(Ac, "content/cars/ks_ferrari/skins/rossa/decals.png")));
         // la vettura ks_bmw non è nel gioco: la livrea nuova non si mette
         Assert.False(Directory.Exists(Path.Combine(Ac, "content", "cars", "ks_bmw")));
         // il json del pilota, cambiato, è salvato prima dell'unione

@@ -220,6 +220,13 @@ internal sealed class ElencoSquadre : Control
         base.OnMouseUp(e);
     }
 
+    protected override void OnResize(EventArgs e)
+    {
+        // Più alto, l'elenco non resta scorso oltre la sua nuova fine.
+        if (scorri > 0) scorri = Math.Clamp(scorri, 0, MaxScorri());
+        base.OnResize(e);
+    }
+
     protected override void OnMouseWheel(MouseEventArgs e)
     {
         if (!ConBarra) return;

@@ -292,7 +292,7 @@ internal sealed class Icona : ApplicationContext
             Stato(Lingua.T(cfg.Squadre.Any(s => s.Stato == StatoSquadra.DaCollegare) ? "s_da_collegare" : "s_fuori"));
             return;
         }
-        Stato(Lingua.T(ultimoConNovita ? "s_aggiornato_ora" : "s_aggiornato", $"{DateTime.Now:HH:mm}"));
+        Stato(Lingua.T(ultimoConNovita ? "s_aggiornato_ora" : "s_aggiornato", $"{ultimoGiro:HH:mm}"));
     }
 
     /// <summary>Il momento di una squadra, normale se non c'è null'altro da dire</summary>

@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using SyncLivree.Core;
 using static SyncLivree.Tests.ServerProva;
@@ -122,6 +124,24 @@ public sealed class FinestraTest : Ambiente
         await f.Rimuovi(s);
         Assert.Equal("rimossa Rossa", Fatti);
         Assert.Equal(("elenco", T("f_rimossa", "Rossa")), (f.Pagina, f.Messaggio));
+    });
+
+    [Fact]
+    public Task Elenco_PiuAltoNonRestaScorso() => SulFiloUi(() =>
+    {
+        using var l = new ElencoSquadre { Size = new(600, 100) };
+        var premuta = "";
+        l.RimuoviClic += s => premuta = s.Nome;
+        l.Imposta([.. "0123".Select(c => new Scheda(Squadra, "S" + c, "", "", "", Color.White, false, false, "", null!))]);
+        void Mouse(string evento, int rotella) => typeof(Control).GetMethod(evento, BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(l, [new MouseEventArgs(MouseButtons.Left, 1, 200, 20, rotella)]);
+        Mouse("OnMouseWheel", -1200);
+        // tutte le schede ci stanno: il tasto in alto a sinistra è quello della prima
+        l.Size = new(600, 400);
+        Mouse("OnMouseDown", 0);
+        Mouse("OnMouseUp", 0);
+        Assert.Equal("S0", premuta);
+        return Task.CompletedTask;
     });
 
     [Fact]

@@ -252,11 +252,12 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
         foreach (var (sim, _, m, _) in lavori)
         {
             if (m == null) continue;
-            // gia spans all jobs, so a blob shared by two sims is downloaded once and counted
-            // under the first that lacks it. Blobs already waiting or already in the game are skipped.
+            // gia holds the blobs queued so far, across all jobs: a blob shared by two sims is
+            // downloaded once, counted under the first that lacks it, and not hashed again in the
+            // game of the next. Blobs already waiting or already in the game are skipped.
             foreach (var f in m.File.DistinctBy(x => x.Sha256))
-                if (!File.Exists(Path.Combine(inArrivo, f.Sha256)) && !sim.GiaPresente(f) && gia.Add(f.Sha256))
-                    daScaricare.Add((sim, f, m.Nome));
+                if (!gia.Contains(f.Sha256) && !File.Exists(Path.Combine(inArrivo, f.Sha256)) && !sim.GiaPresente(f))
+                { gia.Add(f.Sha256); daScaricare.Add((sim, f, m.Nome)); }
         }
 
         var simDelGiro = lavori.Select(l => l.sim).Distinct().ToList();

@@ -55,10 +55,10 @@ public static class Aggiornamento
     /// l'installatore scrive lì la propria percentuale.
     /// </summary>
     public static string ArgomentiInstallatore(string? fileAvanzamento) =>
-        OpzioniDiControlli
+        OpzioniSilenziose
         + (fileAvanzamento is null ? "" : $" /AVANZAMENTO=\"{fileAvanzamento}\"");
 
-    private const string OpzioniDiControlli = "/VERYSILENT /SUPPRESSMSGBOXES /NORESTART /NOCANCEL";
+    private const string OpzioniSilenziose = "/VERYSILENT /SUPPRESSMSGBOXES /NORESTART /NOCANCEL";
 
     public sealed record Tentativo(
         string Sha256,

@@ -100,8 +100,7 @@ public sealed class ClientApi : IDisposable
         // The manifest is addressed by its own SHA-256. The hash is lowercase hex and compared
         // case-sensitively, so sha must be lowercase too. Bytes that do not match are rejected
         // before parsing, and the raw bytes are returned along with the record.
-        string davvero = FileSicuro.Sha256(dati);
-        if (davvero != sha) throw new InvalidDataException("manifest con hash sbagliato");
+        if (FileSicuro.Sha256(dati) != sha) throw new InvalidDataException("manifest con hash sbagliato");
         return (JsonSerializer.Deserialize<Manifest>(dati)!, dati);
     }
 

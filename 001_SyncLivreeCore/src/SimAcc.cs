@@ -120,10 +120,8 @@ public sealed class SimAcc : ISim
         var pre = Encoding.Unicode.GetPreamble();
         var dati = Encoding.Unicode.GetBytes(testo);
         var r = new byte[pre.Length + dati.Length];
-        int p = 0;
-        pre.CopyTo(r, p);
-        p += pre.Length;
-        dati.CopyTo(r, p);
+        pre.CopyTo(r, 0);
+        dati.CopyTo(r, pre.Length);
         return r;
     }
 
@@ -232,12 +230,12 @@ public sealed class SimAcc : ISim
         var hash = FileSicuro.Sha256(dati);
         if (File.Exists(dst))
         {
-            var su = FileSicuro.Sha256File(dst);
+            var presente = FileSicuro.Sha256File(dst);
             // Identical content is not rewritten, so the file's timestamp is preserved.
-            if (su == hash) return hash;
+            if (presente == hash) return hash;
             // A differing file not matching the recorded hash was written or changed by someone
             // else. It is left untouched.
-            if (hashRegistrato is null || su != hashRegistrato) return null;
+            if (hashRegistrato is null || presente != hashRegistrato) return null;
         }
         FileSicuro.ScriviByte(dst, dati);
         return hash;

@@ -115,7 +115,7 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
             if (scritto == null) { log($"gara «{x.E.Titolo}»: {percorso} esiste già e non è nostro, non si tocca"); continue; }
             if (existing == null)
             {
-                existing = new CopiaEvento { Squadra = sq, Sim = "acc", Auto = x.E.Auto!, Gara = x.E.Id, Titolo = x.E.Titolo ?? "", Numero = x.E.Numero, Percorso = percorso };
+                existing = new CopiaEvento { Squadra = sq, Sim = "acc", Auto = x.E.Auto, Gara = x.E.Id, Titolo = x.E.Titolo ?? "", Numero = x.E.Numero, Percorso = percorso };
                 locale.Copie.Add(existing);
                 msg.Add(Lingua.T("ev_creata", acc.NomeVisibile, x.A.Nome, x.E.Numero, x.E.Titolo ?? ""));
                 log($"copia della gara «{x.E.Titolo}»: {percorso} (numero {x.E.Numero}, da {x.Json})");
@@ -198,7 +198,7 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
         var locale = StatoLocale.Carica();
         // Runs before keys are built, so old installs without a team are keyed under this team and
         // compared like the rest.
-        AdottaLivree06(locale);
+        AdottaLivree(locale);
 
         var lavori = new List<(ISim sim, AutoServer server, Manifest? nuovo, AutoInstallata? prima)>();
         // Also records retired cars, so the loop below does not add a second removal job for them.
@@ -289,12 +289,12 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
         {
             var (sim, f, nome) = d;
             log($"scarico {f.Percorso} ({f.Dimensione / 1024} KB)");
-            var base_ = fatti[sim.Id];
+            var fattiPrima = fatti[sim.Id];
             await api.ScaricaBlob(f.Sha256, Path.Combine(inArrivo, f.Sha256), ct,
                 n => { fatti[sim.Id] += n; Riporta(FaseGiro.Scarico, sim, subito: false, vettura: nome); });
             // Resets the counter to the exact file size, whatever the callback added, so the
             // per-game total ends where planned.
-            fatti[sim.Id] = base_ + f.Dimensione;
+            fatti[sim.Id] = fattiPrima + f.Dimensione;
             Riporta(FaseGiro.Scarico, sim, subito: true, vettura: nome);
         }
         var installate = new Dictionary<string, int>();
@@ -317,8 +317,8 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
             {
                 sim.Rimuovi(prima!, (pieno, rel) => { var q = Path.Combine(Cartelle.Backup, momento, sim.Id, rel.Replace('/', Path.DirectorySeparatorChar)); FileSicuro.CopiaSicura(pieno, q); log($"copia di sicurezza: {q}"); });
                 locale.Auto.Remove(chiave);
-                msg.Add(Lingua.T("l_ritirata", sim.NomeVisibile, prima!.Nome));
-                vetture.Add(new(sim.Id, sim.NomeVisibile, prima!.Nome, Ritirata: true));
+                msg.Add(Lingua.T("l_ritirata", sim.NomeVisibile, prima.Nome));
+                vetture.Add(new(sim.Id, sim.NomeVisibile, prima.Nome, Ritirata: true));
             }
             else
             {
@@ -369,16 +369,15 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
             if (!m.File.Any(f => x.File.Keys.Contains(f.Percorso, StringComparer.OrdinalIgnoreCase))) continue;
             // Installs with an empty team are attributed to the other team that inherits old
             // liveries, otherwise shown as "?".
-            var nome = cfg.Squadre.FirstOrDefault(s => s.Id != null && s.Id == x.Squadra)?.Nome
+            return cfg.Squadre.FirstOrDefault(s => s.Id != null && s.Id == x.Squadra)?.Nome
                 ?? (x.Squadra == "" ? cfg.Squadre.FirstOrDefault(s => s.EreditaLivree && s != squadra)?.Nome : null)
                 ?? (x.Squadra == "" ? "?" : x.Squadra);
-            return nome;
         }
         return null;
     }
 
     /// <summary>Le installazioni senza squadra (dalla versione precedente) passano tutte alla squadra che le eredita.</summary>
-    void AdottaLivree06(StatoLocale locale)
+    void AdottaLivree(StatoLocale locale)
     {
         if (!squadra.EreditaLivree) return;
         foreach (var (chiave, a) in locale.Auto.Where(x => x.Value.Squadra == "").ToList())
@@ -400,14 +399,14 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
     {
         if (!Directory.Exists(Cartelle.InArrivo)) return;
         var usati = lavori.Where(l => l.nuovo != null && !aperti.Contains(l.sim)).SelectMany(l => l.nuovo!.File.Select(f => f.Sha256)).ToHashSet();
-        var nuovi = lavori.Where(l => l.nuovo != null && aperti.Contains(l.sim)).SelectMany(l => l.nuovo!.File.Select(f => f.Sha256)).ToHashSet();
+        var attesi = lavori.Where(l => l.nuovo != null && aperti.Contains(l.sim)).SelectMany(l => l.nuovo!.File.Select(f => f.Sha256)).ToHashSet();
         foreach (var f in Directory.GetFiles(Cartelle.InArrivo))
         {
             var sha = Path.GetFileName(f);
             // A blob nobody used this round, or one an open game still waits for, is kept while
             // younger than 7 days. A blob installed this round, or any blob older than that, is
             // deleted.
-            if (!usati.Contains(sha) || nuovi.Contains(sha)) //non usata in questo giro, oppure un gioco aperto la aspetta: si tiene una settimana
+            if (!usati.Contains(sha) || attesi.Contains(sha)) //non usata in questo giro, oppure un gioco aperto la aspetta: si tiene una settimana
                 if (File.GetLastWriteTime(f) >= DateTime.Now.AddDays(-7)) continue;
             File.Delete(f);
         }
@@ -458,8 +457,8 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
         foreach (var c in locale.Copie.Where(c => c.Squadra == squadra.Id).ToList())
         {
             // The copy's file is removed only when ACC is found, but its record is dropped anyway.
-            if (sims.OfType<SimAcc>().FirstOrDefault() is { Radice: not null } acc2)
-                acc2.TogliCopia(c, (pieno, rel) => { var q = Path.Combine(Cartelle.Backup, momento, acc2.Id, rel.Replace('/', Path.DirectorySeparatorChar)); FileSicuro.CopiaSicura(pieno, q); log($"copia di sicurezza: {q}"); });
+            if (sims.OfType<SimAcc>().FirstOrDefault() is { Radice: not null } acc)
+                acc.TogliCopia(c, (pieno, rel) => { var q = Path.Combine(Cartelle.Backup, momento, acc.Id, rel.Replace('/', Path.DirectorySeparatorChar)); FileSicuro.CopiaSicura(pieno, q); log($"copia di sicurezza: {q}"); });
             locale.Copie.Remove(c);
             locale.Salva();
             msg.Add(Lingua.T("ev_tolta", "ACC", Path.GetFileNameWithoutExtension(c.Percorso)));

@@ -268,7 +268,6 @@ internal sealed class ElencoSquadre : Control
         var q = K;
         // Shrinks by one pixel so the 1.2 px border is not cut at the card edge.
         r.Inflate(-1, -1);
-        var tasti = new[] { Lingua.T("f_ricollega"), Lingua.T("f_rimuovi") };
         using (var sagoma = Marchio.Arrotondato(r, 14 * q))
         {
             using (var fondo = new SolidBrush(Color.FromArgb(28, 21, 19)))
@@ -307,11 +306,11 @@ internal sealed class ElencoSquadre : Control
         using (var cerchio = new Pen(Marchio.Bordo, 1.2f))
             g.DrawEllipse(cerchio, casella);
 
-        var tastoNome = RettTasto(i, 0);
+        var tastoRimuovi = RettTasto(i, 0);
         var x = r.X + 78 * q;
         // Both buttons share the same X, so tasto 0 bounds the name and info width in either
         // layout.
-        var larghezza = (int)(tastoNome.X - 12 * q - x);
+        var larghezza = (int)(tastoRimuovi.X - 12 * q - x);
         TextRenderer.DrawText(g, s.Nome, fNome, new Rectangle((int)x, (int)(r.Y + 8 * q), larghezza, (int)(24 * q)),
                               Marchio.Testo, RIGA);
         // Empty parts are dropped so no separator dangles.
@@ -329,35 +328,35 @@ internal sealed class ElencoSquadre : Control
                                   Marchio.Arancio, RIGA);
 
         if (s.DaRicollegare)
-            Tasto(g, RettTasto(i, 1), tasti[0], arancio: true, i, 1);
-        Tasto(g, RettTasto(i, 0), tasti[1], arancio: false, i, 0);
+            Tasto(g, RettTasto(i, 1), Lingua.T("f_ricollega"), arancio: true, i, 1);
+        Tasto(g, RettTasto(i, 0), Lingua.T("f_rimuovi"), arancio: false, i, 0);
     }
 
     private void Tasto(Graphics g, RectangleF r, string testo, bool arancio, int i, int t)
     {
         // The pressed look shows only while the pointer is still over the pressed button.
-        var qui = sopra == (i, t);
-        var qua = qui && premuto == (i, t);
+        var puntato = sopra == (i, t);
+        var schiacciato = puntato && premuto == (i, t);
         // A radius of half the height gives a pill shape.
         using var p = Marchio.Arrotondato(r, r.Height / 2);
         Color colore;
         if (arancio)
         {
-            var topo = qua ? ControlPaint.Dark(Marchio.Arancio, .1f)
-                    : qui ? ControlPaint.Light(Marchio.Arancio, .12f) : Marchio.Arancio;
-            using var pennello = new LinearGradientBrush(r, topo,
-                qua ? ControlPaint.Dark(Marchio.ArancioScuro, .1f) : qui ? Color.FromArgb(224, 80, 24) : Marchio.ArancioScuro,
+            var inizio = schiacciato ? ControlPaint.Dark(Marchio.Arancio, .1f)
+                    : puntato ? ControlPaint.Light(Marchio.Arancio, .12f) : Marchio.Arancio;
+            using var pennello = new LinearGradientBrush(r, inizio,
+                schiacciato ? ControlPaint.Dark(Marchio.ArancioScuro, .1f) : puntato ? Color.FromArgb(224, 80, 24) : Marchio.ArancioScuro,
                 LinearGradientMode.Horizontal);
             g.FillPath(pennello, p);
             colore = Color.White;
         }
         else
         {
-            using var sfondo = new SolidBrush(Color.FromArgb(qui ? 18 : 8, 255, 255, 255));
+            using var sfondo = new SolidBrush(Color.FromArgb(puntato ? 18 : 8, 255, 255, 255));
             g.FillPath(sfondo, p);
-            using var linea = new Pen(Color.FromArgb(qui ? 60 : 30, 255, qui ? 107 : 255, qui ? 107 : 255), 1.2f);
+            using var linea = new Pen(Color.FromArgb(puntato ? 60 : 30, 255, puntato ? 107 : 255, puntato ? 107 : 255), 1.2f);
             g.DrawPath(linea, p);
-            colore = qui ? Color.FromArgb(255, 107, 107) : Color.FromArgb(214, 209, 206);
+            colore = puntato ? Color.FromArgb(255, 107, 107) : Color.FromArgb(214, 209, 206);
         }
         TextRenderer.DrawText(g, testo, fTasto, Rectangle.Round(r), colore, TASTO);
     }

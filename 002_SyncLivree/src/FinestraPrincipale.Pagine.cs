@@ -355,7 +355,7 @@ internal sealed partial class FinestraPrincipale
         var (numero, nome, iso) = azioni.Profilo();
         var discord = azioni.DaDiscord();
         var nazioni = azioni.Nazioni();
-        string NomeDi(string? c) => nazioni.FirstOrDefault(n => n.Bandiera == c).Nome ?? c ?? "";
+        string NomeDi(string? c) => nazioni.FirstOrDefault(n => n.Codice == c).Nome ?? c ?? "";
         // Sotto il campo i valori delle squadre su Discord; il primo fa da segnaposto al campo vuoto.
         Control ConDiscord(string etichetta, List<(string, string)> valori, Func<string, Control> campo)
         {
@@ -365,10 +365,10 @@ internal sealed partial class FinestraPrincipale
             y += S(6);
             return c;
         }
-        var campoNumero = ConDiscord("f_prof_numero", [.. discord.Where(d => d.Item2 != null).Select(d => (d.Item1, d.Item2.ToString()!))],
+        var campoNumero = ConDiscord("f_prof_numero", [.. discord.Where(d => d.Numero != null).Select(d => (d.Squadra, d.Numero.ToString()!))],
                                      ph => CampoTesto(ph, numero?.ToString() ?? "", S(220)));
         var campoNome = ConDiscord("f_prof_nome", [], ph => CampoTesto(ph, nome ?? ""));
-        var campoNazione = ConDiscord("f_prof_nazione", [.. discord.Where(d => !string.IsNullOrEmpty(d.Item3)).Select(d => (d.Item1, NomeDi(d.Item3)))],
+        var campoNazione = ConDiscord("f_prof_nazione", [.. discord.Where(d => !string.IsNullOrEmpty(d.Nazione)).Select(d => (d.Squadra, NomeDi(d.Nazione)))],
                                       ph =>
                                       {
                                           var c = Tendina([T("f_prof_vuoto"), .. nazioni.Select(n => n.Nome)], ph);
@@ -394,7 +394,7 @@ internal sealed partial class FinestraPrincipale
         if (nazione.Length > 0 && nazione != T("f_prof_vuoto"))
         {
             iso = azioni.Nazioni().FirstOrDefault(x => string.Equals(x.Nome, nazione, StringComparison.CurrentCultureIgnoreCase)
-                                                    || string.Equals(x.Bandiera, nazione, StringComparison.OrdinalIgnoreCase)).Bandiera;
+                                                    || string.Equals(x.Codice, nazione, StringComparison.OrdinalIgnoreCase)).Codice;
             if (iso == null) { Dici(T("f_prof_err_nazione"), Marchio.Rosso); return; }
         }
         azioni.SalvaProfilo(n, nome.Trim(), iso!);

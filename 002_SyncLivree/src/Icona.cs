@@ -154,13 +154,13 @@ internal sealed class Icona : ApplicationContext
         if (finestra == null || finestra.IsDisposed) return;
         try
         {
-            var cache = StatoLocale.Carica();
+            var locale = StatoLocale.Carica();
             var sims = Sincronizzatore.SimDelPc(cfg);
             livreeInCache.Clear();
             foreach (var sq in cfg.Squadre.ToList())
             {
                 // per ogni gioco, quante livree di quella squadra ci sono
-                var livree = string.Join(" · ", cache.LivreeDi(sq)
+                var livree = string.Join(" · ", locale.LivreeDi(sq)
                     .GroupBy(a => a.Sim).OrderBy(g => sims.FindIndex(x => x.Id == g.Key))
                     .Select(g => (sims.FirstOrDefault(x => x.Id == g.Key)?.NomeVisibile ?? g.Key) + " " + g.Count()));
                 livreeInCache[sq] = livree;
@@ -501,8 +501,8 @@ internal sealed class Icona : ApplicationContext
             AccessoTitolare = AccessoTitolare,
             Profilo = () => (cfg.Profilo.Numero, cfg.Profilo.Nome, cfg.Profilo.Nazione),
             Nazioni = () => Nazioni.Elenco().Select(n => (n.Codice, n.Nome)).ToList(),
-            SalvaProfilo = (numero, nome, nazione) => { SalvaProfilo(numero, nome, nazione); },
-            DaDiscord = () => cfg.Squadre.Where(x => x.NumeroDiscord != null || x.NazioneDiscord != null).Select(x => (x.Nome, (int?)x.NumeroDiscord, x.NazioneDiscord!)).ToList(),
+            SalvaProfilo = SalvaProfilo,
+            DaDiscord = () => cfg.Squadre.Where(x => x.NumeroDiscord != null || x.NazioneDiscord != null).Select(x => (x.Nome, x.NumeroDiscord, x.NazioneDiscord!)).ToList(),
         });
         RinfrescaFinestra();
         finestra.Porta();

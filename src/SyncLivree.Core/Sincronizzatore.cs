@@ -317,8 +317,8 @@ public sealed class Sincronizzatore(Configurazione cfg, SquadraCollegata squadra
             {
                 sim.Rimuovi(prima!, (pieno, rel) => { var q = Path.Combine(Cartelle.Backup, momento, sim.Id, rel.Replace('/', Path.DirectorySeparatorChar)); FileSicuro.CopiaSicura(pieno, q); log($"copia di sicurezza: {q}"); });
                 locale.Auto.Remove(chiave);
-                msg.Add(Lingua.T("l_ritirata", sim.NomeVisibile, prima.Nome));
-                vetture.Add(new(sim.Id, sim.NomeVisibile, prima.Nome, Ritirata: true));
+                msg.Add(Lingua.T("l_ritirata", sim.NomeVisibile, prima!.Nome));
+                vetture.Add(new(sim.Id, sim.NomeVisibile, prima!.Nome, Ritirata: true));
             }
             else
             {
